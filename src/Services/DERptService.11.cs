@@ -1,0 +1,99 @@
+using Autofac;
+using CR.Core.Log.Entity;
+using CR.Core.Utility;
+using CR.DataService;
+using CR.DataService.Core;
+using CR.Utils;
+using Day2Checking.Entity.ElementULD;
+using Day2Checking.Entity.UateData;
+using HtmlAgilityPack;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization.Json;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using Day2Checking.Services.UateData;
+using static Day2Checking.FormLogComparison;
+using System.Data;
+
+namespace Day2Checking.Services
+{
+    public partial class DERptService
+    {
+        /// <summary>
+        /// Collects customer IDs and account numbers from the first sheet of each SME workbook.
+        /// Both lists are replaced with new de-duplicated lists, so callers get the lists back
+        /// through ref rather than the originals.
+        /// </summary>
+        public void DESME(ref List<string> custIdList, ref List<string> accNoList)
+        {
+            try
+            {
+                custIdList = CreateIfNull(custIdList);
+                accNoList = CreateIfNull(accNoList);
+
+                var workbooks = LoadDERpt("SME");
+                // Carries the last matching status down the rows, so a row with an empty status
+                // column inherits the label of the matching row above it.
+                var donelabel = "";
+                foreach (var workbook in workbooks)
+                {
+                    var sheet = workbook.GetSheetAt(0);
+                    if (sheet != null)
+                    {
+                        // Row 0 is skipped as the header row.
+                        for (int j = 1; j <= sheet.LastRowNum; j++)
+                        {
+                            var row = sheet.GetRow(j);
+                            var equipmentId = row.GetCell(6).GetValue();
+                            if (equipmentId != null)
+                                equipmentId = equipmentId.ToString();
+                            // The first row with an empty account number in column G ends the scan
+                            // of that sheet.
+                            if (string.IsNullOrWhiteSpace(equipmentId))
+                                break;
+                            var label = row.GetCell(4) == null ? row.CreateCell(4) : row.GetCell(4);
+                            var psLabel = row.GetCell(41) == null ? row.CreateCell(41) : row.GetCell(41);
+                            string labelNo = row.GetCell(8).GetValue() == null ? string.Empty : row.GetCell(8).GetValue().ToString();
+                            string labelNoSAMO = row.GetCell(33).GetValue() == null ? string.Empty : row.GetCell(33).GetValue().ToString();
+                            if (string.IsNullOrEmpty(labelNo))
+                            {
+                                labelNo = donelabel;
+                            }
+                            if (labelNo.ToUpper() == "PROCESS" || labelNoSAMO.ToUpper() == "Y")
+                            {
+                                donelabel = labelNo;
+                                if (label.GetValue() == null || string.IsNullOrWhiteSpace(label.GetValue().ToString()))
+                                {
+                                    // A blank label cell in column E gets a formula pointing at
+                                    // the same column one row up. Formula row numbers are 1-based,
+                                    // so E{j} is the row above row index j.
+                                    label.SetCellFormula(string.Format("E{0}", j));
+                                    if (psLabel.GetValue() == null || string.IsNullOrWhiteSpace(psLabel.GetValue().ToString()))
+                                        psLabel.SetCellFormula(string.Format("AP{0}", j));
+                                }
+                                // Spaces and dashes are stripped, so "12 34-5" becomes "12345"
+                                // before de-duplication.
+                                custIdList.Add(System.Text.RegularExpressions.Regex.Replace(label.GetValue().ToString(), "[\\s-]", ""));
+                                accNoList.Add(System.Text.RegularExpressions.Regex.Replace(equipmentId, "[\\s-]", ""));
+                            }
+                        }
+                    }
+                }
+                custIdList =  custIdList.Distinct().ToList();
+                accNoList = accNoList.Distinct().ToList();
+            }
+            catch (Exception ex)
+            {
+                // Any failure stops the whole load. Entries added before the failure stay in the
+                // lists but are not de-duplicated.
+                Exceptionless.ExceptionlessClient.Default.SubmitException(ex);
+                MessageBox.Show(string.Format("Load SME fail:{0}", ex.Message));
+            }
+        }
+    }
+}

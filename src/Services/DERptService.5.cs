@@ -1,0 +1,79 @@
+using CR.Domain.DM;
+using CR.RecordDA.DM;
+using DashBoard;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using CR.Records.OSBS;
+using System.Windows.Forms;
+using CR.Domain.OSBS;
+using NPOI.SS.UserModel;
+using CR.Utils;
+using Exceptionless;
+
+namespace Day2Checking.Services
+{
+	public partial class DERptService
+    {
+        /* DER Return mail */
+        public void DERtnMail(DateTime rptDate, ref List<string> custIdList, ref List<string> accNoList)
+        {
+            // On failure the error is reported and shown, not rethrown. The lists keep entries
+            // added so far, without deduplication.
+            try
+            {
+                custIdList = CreateIfNull(custIdList);
+                accNoList = CreateIfNull(accNoList);
+
+                var wokbook = LoadDERpt("return\\smail", null);
+
+                foreach (IWorkbook item in wokbook)
+                {
+                    // Sheets are named by report date without leading zeros. For example, 7 March
+                    // becomes "3.7".
+                    ISheet sheet = item.GetSheet(rptDate.ToString("M.d"));
+                    
+                    if (sheet != null)
+                    {
+                        // Row 0 is skipped as the header. LastRowNum is an inclusive index.
+                        for (int rr = 1; rr <= sheet.LastRowNum; rr++)
+                        {
+                            IRow row = sheet.GetRow(rr);
+
+                            if (row != null)
+                            {
+                                // A missing cell is created, so an absent column is never null
+                                // here.
+                                ICell cell = row.GetCell(7) == null ? row.CreateCell(7) : row.GetCell(7);
+                                if (cell != null && cell.GetValue() != null)
+                                    custIdList.Add(Regex.Replace(cell.GetValue().ToString().Trim(), @"[\s-]", ""));
+
+                                ICell cell2 = row.GetCell(8) == null ? row.CreateCell(8) : row.GetCell(8);
+                                if (cell2 != null && cell2.GetValue() != null)
+                                {
+                                    // Strips dashes and all whitespace except newlines, so a cell
+                                    // can list several account numbers one per line. For example,
+                                    // "12-34 \n56 78" gives "1234" and "5678". A trailing newline
+                                    // adds an empty entry.
+                                    var accNoListStr = Regex.Replace(cell2.GetValue().ToString().Trim(), @"[^\n\S]|-", "");
+                                    accNoList.AddRange(accNoListStr.Split('\n'));
+                                }
+                            }
+                        }
+                    }
+                }
+
+                // Duplicates are removed only after every workbook is merged. The comparison is
+                // case-sensitive.
+                custIdList = custIdList.Distinct().ToList();
+                accNoList = accNoList.Distinct().ToList();
+            }
+            catch (Exception ex)
+            {
+                ExceptionlessClient.Default.SubmitException(ex);
+                MessageBox.Show(string.Format("Load Return mail fail:{0}", ex.Message));
+            }
+        }
+    }
+}
