@@ -1,11 +1,6 @@
 using Autofac;
-using CR.Core.Log.Entity;
-using CR.Core.Utility;
 using CR.DataService;
-using CR.DataService.Core;
 using CR.Utils;
-using Day2Checking.Entity.ElementULD;
-using Day2Checking.Entity.UateData;
 using HtmlAgilityPack;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
@@ -16,8 +11,6 @@ using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using Day2Checking.Services.UateData;
-using static Day2Checking.FormLogComparison;
 using System.Data;
 
 namespace Day2Checking.Services

@@ -10,11 +10,8 @@ using HtmlAgilityPack;
 using Exceptionless;
 using Autofac;
 using CR.Core;
-using DashBoard.Views;
-using DashBoard.ViewModels;
 using System.Data;
 using System.Data.SqlClient;
-using Day2Checking.Models;
 using System.Text.RegularExpressions;
 using NPOI.SS.Formula.Functions;
 

@@ -1,6 +1,5 @@
 using CR.DataService;
 using CR.Utils;
-using Day2Checking.Models;
 using Exceptionless;
 using HtmlAgilityPack;
 using NPOI.SS.UserModel;

@@ -8,7 +8,6 @@ using Autofac;
 using CR.Utils;
 using Exceptionless;
 using NPOI.SS.UserModel;
-using CR.Core.Data;
 using CR.DataService;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.Formula;

@@ -1,13 +1,8 @@
-using CR.Domain.DM;
-using CR.RecordDA.DM;
-using DashBoard;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using CR.Records.OSBS;
 using System.Windows.Forms;
-using CR.Domain.OSBS;
 using NPOI.SS.UserModel;
 using CR.Utils;
 using Exceptionless;

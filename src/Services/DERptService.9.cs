@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using NPOI.SS.UserModel;
 using CR.Utils;
-using CR.Data;
 using Exceptionless;
 using System.Text.RegularExpressions;
 using NPOI.HSSF.UserModel;
 using NPOI.XSSF.Streaming;
 using NPOI.XSSF.UserModel;
 using NPOI.SS.Util;
-using CR.Enum;
 using System.Data;
 
 namespace Day2Checking.Services

@@ -1,0 +1,9 @@
+namespace Day2Checking.Class
+{
+    public enum SqmStatus
+    {
+        Disconnected,
+        SessionTimeout,
+        Connected
+    }
+}
