@@ -63,6 +63,7 @@ namespace Day2Checking.Class
         public void FakeSession(string sessionId)
         {
             _session = new sqmSession(sessionId, DateTime.Now);
+            _linkLib = new StorQMLinkLib(sessionId);
         }
 
         private ILogger _log;
@@ -249,7 +250,7 @@ namespace Day2Checking.Class
 
         private CookieContainer GetCookie()
         {
-            if (_cookie != null)
+            if (_cookie != null && _cookie.GetCookies(new Uri("http://sqmplus.hk.example/"))[StorQMLinkLib.CookieName]?.Value == _session.SessionId)
             {
                 return _cookie;
             }
