@@ -45,7 +45,7 @@ namespace Day2Checking.Services
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Report", dataTime.ToString("yyyy-MM-dd"));
             if (Directory.Exists(path))
             {
-                string fileName = Path.Combine(path, $"{reportName}.txt");
+                string fileName = Path.Combine(path, $"{reportName.Replace("/", "_")}.txt");
                 if (File.Exists(fileName))
                 {
                     return File.ReadAllText(fileName);
@@ -865,8 +865,7 @@ namespace Day2Checking.Services
             {
                 var mappinglist = mapping.Where(x => x.Request == req.RequestType);
                 // A request is counted as missing when no change has the same customer ID and, in
-                // the request's first mapping row, the same SCRN and a field match. Only that
-                // first mapping row is checked, because both branches return.
+                // any mapping row of the request type, the same SCRN and a field match.
                 if(hlog.Count( x=> {
                     if (x.CustomerId != req.CustomID)
                     {
@@ -878,7 +877,7 @@ namespace Day2Checking.Services
                         {
                             if(temp.SCRN != x.SCRN)
                             {
-                                return false;
+                                continue;
                             }
                             else
                             {
@@ -888,7 +887,7 @@ namespace Day2Checking.Services
                                 }
                                 else
                                 {
-                                    return false;
+                                    continue;
                                 }
                             }
                         }
@@ -989,8 +988,7 @@ namespace Day2Checking.Services
                 Directory.CreateDirectory(path);
             }
             // Slashes in a report name are replaced with underscores to keep the file in the date
-            // folder. LoadReport does not do this, so such names are saved under a path it does
-            // not look for.
+            // folder. LoadReport looks for the name the same way.
             reportName = reportName.Replace("/", "_"); 
             File.WriteAllText(Path.Combine(path, $"{reportName}.txt"), reportContent);
         }
