@@ -31,7 +31,7 @@ namespace Day2Checking.Services
                         // includes the last row.
                         for (int index = 1; index <= sh.LastRowNum; index++)
                         {
-                            dynamic value = sh.GetRow(3).GetCell(2).GetValue();
+                            dynamic value = sh.GetRow(index).GetCell(2).GetValue();
                             if (value != null)
                             {
                                 value = value.ToString();

@@ -37,9 +37,8 @@ namespace Day2Checking.Services
                     var sheet = file.GetSheet("Date");
                     if (sheet != null)
                     {
-                        // Row 0 is the header. The loop stops before LastRowNum, so the last row
-                        // of each sheet is never read.
-                        for (int i = 1; i < sheet.LastRowNum; i++)
+                        // Row 0 is the header. LastRowNum is the index of the last row, hence <=.
+                        for (int i = 1; i <= sheet.LastRowNum; i++)
                         {
                             var row = sheet.GetRow(i);
                             if (row == null) continue;
@@ -57,7 +56,7 @@ namespace Day2Checking.Services
                                 // Splits the cell into word-bounded tokens and removes spaces and
                                 // hyphens from each. For example, "12-34 56-78" gives "1234" and
                                 // "5678".
-                                var matchs = ((MatchCollection)Regex.Matches(changeType.ToString(), @"\b\S+?\b")).Cast<Match>()
+                                var matchs = ((MatchCollection)Regex.Matches(changeType.ToString(), @"\b\S+\b")).Cast<Match>()
                                     .Select(x => Regex.Replace(x.Value, @"[\s-]", "")).ToList();
                                 accList = matchs;
                             }
@@ -82,7 +81,7 @@ namespace Day2Checking.Services
                     var mailSheet = file.GetSheet("mail");
                     if (mailSheet != null)
                     {
-                        for (int i = 1; i < mailSheet.LastRowNum; i++)
+                        for (int i = 1; i <= mailSheet.LastRowNum; i++)
                         {
                             var row = mailSheet.GetRow(i);
                             if (row == null) continue;
@@ -98,7 +97,7 @@ namespace Day2Checking.Services
                                 if (accNo != null)
                                 {
                                     accNo = accNo.ToString();
-                                    var matchs = ((MatchCollection)Regex.Matches(accNo.ToString(), @"\b\S+?\b")).Cast<Match>()
+                                    var matchs = ((MatchCollection)Regex.Matches(accNo.ToString(), @"\b\S+\b")).Cast<Match>()
                                         .Select(x => Regex.Replace(x.Value, @"[\s-]", "")).ToList();
                                     accChangeList = matchs;
                                 }
@@ -114,7 +113,7 @@ namespace Day2Checking.Services
                     var pendingSheet = file.GetSheet("pendig");
                     if (pendingSheet != null)
                     {
-                        for (int i = 1; i < pendingSheet.LastRowNum; i++)
+                        for (int i = 1; i <= pendingSheet.LastRowNum; i++)
                         {
                             var row = pendingSheet.GetRow(i);
                             if (row == null) continue;
@@ -128,7 +127,7 @@ namespace Day2Checking.Services
                                 if (accNo != null)
                                 {
                                     accNo = accNo.ToString();
-                                    var matchs = ((MatchCollection)Regex.Matches(accNo.ToString(), @"\b\S+?\b")).Cast<Match>()
+                                    var matchs = ((MatchCollection)Regex.Matches(accNo.ToString(), @"\b\S+\b")).Cast<Match>()
                                         .Select(x => Regex.Replace(x.Value, @"[\s-]", "")).ToList();
 
                                     accChangeList = matchs;
@@ -145,7 +144,7 @@ namespace Day2Checking.Services
                     {
                         // The scan stops at the first row whose column 4 is blank, so rows after a
                         // gap are never read.
-                        for (int i = 1; i < searchSheet.LastRowNum; i++)
+                        for (int i = 1; i <= searchSheet.LastRowNum; i++)
                         {
                             var row = searchSheet.GetRow(i);
                             if (row == null) continue;
