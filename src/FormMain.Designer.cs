@@ -43,6 +43,9 @@ namespace Day2Checking
             this.clbReports = new System.Windows.Forms.CheckedListBox();
             this.btnDownload = new System.Windows.Forms.Button();
             this.dgvRequests = new System.Windows.Forms.DataGridView();
+            this.colCustomID = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.colRequestType = new System.Windows.Forms.DataGridViewTextBoxColumn();
+            this.colOperator = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.btnCheck = new System.Windows.Forms.Button();
             this.dgvResult = new System.Windows.Forms.DataGridView();
             this.txtLog = new System.Windows.Forms.TextBox();
@@ -179,10 +182,29 @@ namespace Day2Checking
             // 
             // dgvRequests
             // 
+            this.dgvRequests.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
+            this.colCustomID,
+            this.colRequestType,
+            this.colOperator});
             this.dgvRequests.Location = new System.Drawing.Point(275, 80);
             this.dgvRequests.Name = "dgvRequests";
             this.dgvRequests.Size = new System.Drawing.Size(600, 150);
             this.dgvRequests.TabIndex = 15;
+            // 
+            // colCustomID
+            // 
+            this.colCustomID.HeaderText = "Customer ID";
+            this.colCustomID.Name = "colCustomID";
+            // 
+            // colRequestType
+            // 
+            this.colRequestType.HeaderText = "Request Type";
+            this.colRequestType.Name = "colRequestType";
+            // 
+            // colOperator
+            // 
+            this.colOperator.HeaderText = "Operator";
+            this.colOperator.Name = "colOperator";
             // 
             // btnCheck
             // 
@@ -265,6 +287,9 @@ namespace Day2Checking
         private System.Windows.Forms.CheckedListBox clbReports;
         private System.Windows.Forms.Button btnDownload;
         private System.Windows.Forms.DataGridView dgvRequests;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colCustomID;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colRequestType;
+        private System.Windows.Forms.DataGridViewTextBoxColumn colOperator;
         private System.Windows.Forms.Button btnCheck;
         private System.Windows.Forms.DataGridView dgvResult;
         private System.Windows.Forms.TextBox txtLog;

@@ -4,7 +4,6 @@ using Day2Checking.Class;
 using Day2Checking.Properties;
 using Day2Checking.Services;
 using System;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -14,7 +13,6 @@ namespace Day2Checking
     {
         private readonly StorQMLoader _loader;
         private readonly StorqmService _service;
-        private readonly BindingList<ManualRequest> _requests = new BindingList<ManualRequest>();
 
         public FormMain()
         {
@@ -22,7 +20,6 @@ namespace Day2Checking
             _loader = new StorQMLoader(this);
             _service = new StorqmService(new DBHelper(Settings.Default.testConnectionString), new MemoryCacheManager(), this, new DERptService());
             _loader.statusChanted += ShowStatus;
-            dgvRequests.DataSource = _requests;
             cboTeam.SelectedIndex = 0;
             ShowStatus();
         }
@@ -135,7 +132,10 @@ namespace Day2Checking
             try
             {
                 var changes = _service.AnalysisAllSQRpt(dtpDate.Value.Date);
-                var requests = _requests.Where(x => !string.IsNullOrWhiteSpace(x.CustomID)).ToList();
+                // The grid is filled unbound: Mono's DataGridView throws when a bound grid adds a row.
+                var requests = dgvRequests.Rows.Cast<DataGridViewRow>().Where(x => !x.IsNewRow)
+                    .Select(x => new ManualRequest { CustomID = x.Cells[0].Value as string, RequestType = x.Cells[1].Value as string, Operator = x.Cells[2].Value as string })
+                    .Where(x => !string.IsNullOrWhiteSpace(x.CustomID)).ToList();
                 var missing = _service.FindMissRequest(requests, changes)
                     .Select(x => new { Result = "Missing change", Customer = x.CustomID, x.RequestType, x.Operator });
                 var over = _service.FindOverChange(requests, changes)
