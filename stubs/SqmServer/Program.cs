@@ -107,7 +107,7 @@ namespace SqmServer
             {
                 return Html($"<font class='systemValues'>{HttpUtility.HtmlEncode(error)}</font>");
             }
-            string fonts = string.Concat(new[] { "Report", ReportNames()[int.Parse(query["reportAccessor"]) - 1], "Date", query["reportDate"], "Page", "1", "of", pages.Length.ToString() }
+            string fonts = string.Concat(new[] { "Report", query["reportAccessor"], "Date", query["reportDate"], "Page", "1", "of", pages.Length.ToString() }
                 .Select(x => $"<font>{HttpUtility.HtmlEncode(x)}</font>"));
             return Html($"<form><table name='grid2'><tr><td>Report</td></tr><tr><td>{fonts}</td></tr></table></form>");
         }

@@ -103,8 +103,7 @@ namespace Day2Checking.Tests
             {
                 _env.Exec("insert into oper_list (hoganid, team, name) values (@p0, @p1, @p2)", id, team, "Name of " + id);
             }
-            string folder = Path.Combine(BaseDir, "Report", Date.ToString("yyyy-MM-dd"));
-            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            ResetReports(Date);
             _env.SaveReport(Date, "XS0404", XS0404Layout("XS0404", ("1100000001", "OPER01", new[] { "F" }), ("1100000002", "OPER02", new[] { "F" }),
                 ("1100000031", "OPER01", new[] { "F" }), ("1100000091", "OPER03", new[] { "F" }), ("1100000092", "OPER04", new[] { "F" })));
             _env.SaveReport(Date, "XC0008-3", "XC0008-3   EFF DATE  09/03/26",

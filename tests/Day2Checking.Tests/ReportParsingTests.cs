@@ -43,7 +43,7 @@ namespace Day2Checking.Tests
             return lines.ToArray();
         }
 
-        private void ResetReports(DateTime date)
+        public static void ResetReports(DateTime date)
         {
             string folder = Path.Combine(TestEnv.BaseDir, "Report", date.ToString("yyyy-MM-dd"));
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
