@@ -317,9 +317,11 @@ namespace Day2Checking.Services
                     {
                         var match = pattern1.Match(lineStr);
                         // Spaces are removed from the customer ID, so an ID printed with
-                        // separators compares as one string.
+                        // separators compares as one string. The pending item is attached to its
+                        // own customer before that customer's record is saved.
                         if (Regex.IsMatch(match.Groups[1].Value.Trim() , @"^\d{2}"))
                         {
+                            saveItem(item, mod);
                             saveMod(mod);
                             mod = new Modification();
                             mod.CustomerId = match.Groups[1].Value.Trim().Replace(" ", "");

@@ -112,21 +112,25 @@ namespace Day2Checking.Tests
         }
 
         [Fact]
-        public void XC0081X_SplitsACustomersItemsIntoOneChangePerAction()
+        public void XC0081X_SplitsEachCustomersItemsIntoOneChangePerAction()
         {
             string report = Text("XC0811   CUSTOMER GROUP   EFF DATE 04/03/26", "CUSTOMER ID", "----------",
                 L((0, "11 0000 3333"), (37, "ADD"), (44, "GRP"), (52, "GROUP A"), (111, "OPER03")),
                 L((0, "CHAN SIU MING"), (37, "CHG"), (44, "SEG"), (48, "OLD"), (52, "RETAIL")),
                 L((48, "NEW"), (52, "PREMIER")),
                 L((37, "DEL"), (44, "GRP"), (52, "GROUP B")),
+                L((0, "11 0000 4444"), (37, "DEL"), (44, "GRP"), (52, "GROUP C"), (111, "OPER04")),
+                L((0, "WONG MEI LING"), (37, "ADD"), (44, "GRP"), (52, "GROUP D")),
                 "END OF REPORT");
 
             var changes = _env.Service.AnlXC0811(report);
 
-            Assert.Equal(new[] { "ADD:GRP::GROUP A", "CHG:SEG:RETAIL:PREMIER", "DEL:GRP:GROUP B:" },
-                changes.Select(x => $"{x.Action}:{string.Join(",", x.Content.Select(y => $"{y.Field}:{y.OldData}:{y.NewData}"))}"));
-            Assert.All(changes, x => Assert.Equal(("1100003333", "CHAN SIU MING", "OPER03", "CCBM", "XC0811", Eff),
-                (x.CustomerId, x.CustomerName, x.OperID, x.SCRN, x.SourceRpt, x.Time)));
+            Assert.Equal(new[] {
+                    "1100003333:CHAN SIU MING:OPER03:ADD:GRP::GROUP A", "1100003333:CHAN SIU MING:OPER03:CHG:SEG:RETAIL:PREMIER",
+                    "1100003333:CHAN SIU MING:OPER03:DEL:GRP:GROUP B:",
+                    "1100004444:WONG MEI LING:OPER04:DEL:GRP:GROUP C:", "1100004444:WONG MEI LING:OPER04:ADD:GRP::GROUP D" },
+                changes.Select(x => $"{x.CustomerId}:{x.CustomerName}:{x.OperID}:{x.Action}:{string.Join(",", x.Content.Select(y => $"{y.Field}:{y.OldData}:{y.NewData}"))}"));
+            Assert.All(changes, x => Assert.Equal(("CCBM", "XC0811", Eff), (x.SCRN, x.SourceRpt, x.Time)));
             Assert.Equal("XC0812", _env.Service.AnlXC0812(report.Replace("XC0811", "XC0812")).First().SourceRpt);
         }
 
