@@ -27,15 +27,15 @@ namespace Day2Checking.Services
             for (int i = 1; i <= wb.LastRowNum; i++)
             {
               var row = wb.GetRow(i);
-              var capName = row.GetCell(6).GetValue();
+              var capName = row?.GetCell(6).GetValue();
               if (capName != null)
               {
                 capName = capName.ToString();
               }
               if (string.IsNullOrWhiteSpace(capName))
               {
-                // The first row with a blank column G ends the whole sheet, even if later rows
-                // have data.
+                // The first empty row, or row with a blank column G, ends the whole sheet, even if
+                // later rows have data.
                 break;
               }
               var idCol = row.GetCell(4) == null ? row.CreateCell(4) : row.GetCell(4);

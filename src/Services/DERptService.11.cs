@@ -42,11 +42,11 @@ namespace Day2Checking.Services
                         for (int j = 1; j <= sheet.LastRowNum; j++)
                         {
                             var row = sheet.GetRow(j);
-                            var equipmentId = row.GetCell(6).GetValue();
+                            var equipmentId = row?.GetCell(6).GetValue();
                             if (equipmentId != null)
                                 equipmentId = equipmentId.ToString();
-                            // The first row with an empty account number in column G ends the scan
-                            // of that sheet.
+                            // The first empty row, or row with an empty account number in column G,
+                            // ends the scan of that sheet.
                             if (string.IsNullOrWhiteSpace(equipmentId))
                                 break;
                             var label = row.GetCell(4) == null ? row.CreateCell(4) : row.GetCell(4);

@@ -31,7 +31,7 @@ namespace Day2Checking.Services
                         // includes the last row.
                         for (int index = 1; index <= sh.LastRowNum; index++)
                         {
-                            dynamic value = sh.GetRow(index).GetCell(2).GetValue();
+                            dynamic value = sh.GetRow(index)?.GetCell(2).GetValue();
                             if (value != null)
                             {
                                 value = value.ToString();
@@ -81,7 +81,7 @@ namespace Day2Checking.Services
                             // Column index 4 is the fifth column. Whitespace and hyphens are
                             // stripped before the value is stored, so "123-456 7" becomes
                             // "1234567".
-                            dynamic value = sh.GetRow(index).GetCell(4).GetValue();
+                            dynamic value = sh.GetRow(index)?.GetCell(4).GetValue();
                             if (value != null)
                             {
                                 value = value.ToString();

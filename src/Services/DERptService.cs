@@ -30,14 +30,13 @@ namespace Day2Checking.Services {
         private IEnumerable<IWorkbook> LoadDERpt(string prefix, string pwd = null) {
             string rpt_file_dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DayEndRpt");
             if (!Directory.Exists(rpt_file_dir)) {
-                // A missing folder yields null rather than an empty sequence, so callers that loop
-                // over the result directly get a NullReferenceException.
-                return null;
+                // A missing folder yields an empty sequence: there is nothing to read.
+                return Enumerable.Empty<IWorkbook>();
             }
 
             // The prefix is inserted into the pattern unescaped, so regex characters in it act as
-            // pattern syntax; the match runs on the full path and ignores case.
-            var rpt_file_list = Directory.GetFiles(rpt_file_dir).Where(x => Regex.IsMatch(x, string.Format(".*{0}.*\\.(xls|xlsx)$", prefix), RegexOptions.IgnoreCase));
+            // pattern syntax; the match runs on the file name and ignores case.
+            var rpt_file_list = Directory.GetFiles(rpt_file_dir).Where(x => Regex.IsMatch(Path.GetFileName(x), string.Format(".*{0}.*\\.(xls|xlsx)$", prefix), RegexOptions.IgnoreCase));
             if (rpt_file_list.Count() == 0) {
                 throw new Exception("No file found.");
             }
@@ -67,10 +66,11 @@ namespace Day2Checking.Services {
                 //针对每一行开始搜索
                 for (int j = 1; j <= sh.LastRowNum; j++) {
                     var r = sh.GetRow(j);
+                    if (r == null) continue;
                     // All spaces are removed, so "AB 12" and "AB12" count as one ID after
-                    // Distinct.
-                    var cid = r.GetCell(0).GetValue().ToString().Trim().Replace(" ", "");
-                    var anb = r.GetCell(1).GetValue().ToString().Trim().Replace(" ", "");
+                    // Distinct. An absent cell reads as a blank one.
+                    var cid = (r.GetCell(0).GetValue() ?? "").ToString().Trim().Replace(" ", "");
+                    var anb = (r.GetCell(1).GetValue() ?? "").ToString().Trim().Replace(" ", "");
                     custIdList.Add(cid);
                     accNoList.Add(anb);
                 }

@@ -40,20 +40,21 @@ namespace Day2Checking.Tests
             WriteWorkbook("CS.xlsx", ("3.8", new[] { Header, Row((7, "1100000039")) }), ("3.9", new[] { Header, Row((7, "1100-0000-31")) }));
             WriteWorkbook("Return mail.xlsx", ("3.9", new[] { Header, Row((7, "1100000041"), (8, "01230000041\n0123-0000042")) }));
             WriteWorkbook("Company.xlsx", ("Company", new[] { Header, Header, Row((3, "1100000051"), (4, "01230000051")) }));
-            // Every row is read, not only C4.
-            WriteWorkbook("MOA.xlsx", ("MOA", new[] { Header, Row((2, "01230000061")), Row((2, "01230000062")),
+            // Every row is read, not only C4; an empty row is passed over.
+            WriteWorkbook("MOA.xlsx", ("MOA", new[] { Header, Row((2, "01230000061")), null, Row((2, "01230000062")),
                 Row((2, "01230000063")), Row((2, "01230000064")), Row((2, "012-3-000005-0")) }));
         }
 
         private static void WriteAoChecklists()
         {
-            // A blank id and AC copy the row above through formulas.
+            // A blank id and AC copy the row above through formulas; an empty row ends the sheet.
             WriteWorkbook("WB GSSC.xlsx", ("WB", new[] { Header, Row((4, "1100000091"), (6, "01230000091"), (28, "OPER A")),
-                Row((6, "01230000092")), Row((4, "1100000093"), (6, "01230000093"), (8, "CANCEL"), (28, "X")) }));
-            // A blank status takes the status of the last taken row.
+                Row((6, "01230000092")), Row((4, "1100000093"), (6, "01230000093"), (8, "CANCEL"), (28, "X")),
+                null, Row((4, "1100000094"), (6, "01230000094"), (28, "OPER A")) }));
+            // A blank status takes the status of the last taken row; an empty row ends the sheet.
             WriteWorkbook("SME.xlsx", ("SME", new[] { Header, Row((4, "1100000101"), (6, "01230000101"), (8, "PROCESS"), (41, "P1")),
                 Row((4, "1100000102"), (6, "01230000102")), Row((4, "1100000103"), (6, "01230000103"), (8, "HOLD"), (33, "Y")),
-                Row((4, "1100000104"), (6, "01230000104")) }));
+                Row((4, "1100000104"), (6, "01230000104")), null, Row((4, "1100000105"), (6, "01230000105"), (8, "PROCESS")) }));
             WriteWorkbook("GSSC Daily.xlsx", ("9", new[] { Header, Row((3, "1100000111"), (4, "01230000111\n01230000112"), (36, "Process")),
                 Row((3, "1100000119"), (36, "HOLD")) }));
             WriteWorkbook("FATCA.xlsx", ("09", new[] { Header, Row((3, "1100000121"), (6, "PROCESS")), Row((3, "1100000129"), (6, "")) }));
@@ -63,7 +64,7 @@ namespace Day2Checking.Tests
             WriteWorkbook("Case number.xlsx", ("Case", new[] { Header, Row((2, "1100000161"), (9, "1100000162"), (15, "1100000163")) }));
             WriteWorkbook("KYC.xlsx", ("KYC", new[] { Header, Header, Header, Header, Header,
                 Row((1, "1100000171"), (3, "Y"), (4, "PROCESS")), Row((1, "1100000179"), (3, "N"), (4, "PROCESS")) }));
-            WriteWorkbook("WB SVS.xlsx", ("SVS", new[] { Header, Row((4, "01230000181")) }));
+            WriteWorkbook("WB SVS.xlsx", ("SVS", new[] { Header, null, Row((4, "01230000181")), Row((0, "note")) }));
         }
 
         [Fact]
@@ -83,9 +84,14 @@ namespace Day2Checking.Tests
         [Fact]
         public void DEAO_GathersEveryAoChecklist_AndDENormalTheManualList()
         {
-            WriteAoChecklists();
-            WriteWorkbook("manual.xlsx", ("manual", new[] { new[] { "CUSTOMER", "ACCOUNT" }, new[] { "1100 000201", "0123 0000201" } }));
             List<string> customers = null, accounts = null, manualCustomers = null, manualAccounts = null;
+            // With no DayEndRpt folder there is nothing to read.
+            _de.DENormal(ref manualCustomers, ref manualAccounts);
+            Assert.Empty(manualCustomers);
+            WriteAoChecklists();
+            // An empty row is passed over, and an absent cell reads as a blank one.
+            WriteWorkbook("manual.xlsx", ("manual", new[] { new[] { "CUSTOMER", "ACCOUNT" }, new[] { "1100 000201", "0123 0000201" },
+                null, Row((0, "1100 000202")), Row((1, "0123 0000203")) }));
 
             _de.DEAO(Date, ref customers, ref accounts);
             _de.DENormal(ref manualCustomers, ref manualAccounts);
@@ -93,8 +99,8 @@ namespace Day2Checking.Tests
             Assert.Equal(new[] { "1100000091", "1100000101", "1100000102", "1100000103", "1100000111", "1100000121", "1100000131",
                 "1100000141", "1100000151", "1100000152", "1100000161", "1100000162", "1100000163", "1100000171" }, customers);
             Assert.Equal(new[] { "01230000091", "01230000092", "01230000101", "01230000102", "01230000103", "01230000111", "01230000112", "01230000181" }, accounts);
-            Assert.Equal(new[] { "1100000201" }, manualCustomers);
-            Assert.Equal(new[] { "01230000201" }, manualAccounts);
+            Assert.Equal(new[] { "1100000201", "1100000202", "" }, manualCustomers);
+            Assert.Equal(new[] { "01230000201", "", "01230000203" }, manualAccounts);
         }
 
         private void SaveDaysReports()

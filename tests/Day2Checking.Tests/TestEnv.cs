@@ -77,6 +77,8 @@ namespace Day2Checking.Tests
                 ISheet sheet = workbook.CreateSheet(sheetName);
                 for (int r = 0; r < rows.Length; r++)
                 {
+                    // A null row is left out, as Excel leaves out an empty row.
+                    if (rows[r] == null) continue;
                     IRow row = sheet.CreateRow(r);
                     for (int c = 0; c < rows[r].Length; c++)
                     {
