@@ -245,6 +245,8 @@ namespace Day2Checking.Class
             var printHtml = CR.Utils.HttpHelper.PostRequest(_linkLib.PostPringViewData((int)pageCount, rpt.ReportId, rptDate), _linkLib.PostPringView(),true, cookie);
             _session.Active();
             var sourceNodes = CR.Utils.HttpHelper.GetNodeFormHtml(printHtml, "/html/body/table/tr/td/pre/text()");
+            if (sourceNodes == null)
+                throw new Exception("Cannot load report text.");
             return string.Join("", sourceNodes.Select(x => x.InnerText).ToArray());
         }
 

@@ -1095,6 +1095,7 @@ namespace Day2Checking.Services
             // overwrites it.
             var desFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, $"D2CReport_{rptData.Team}_{rptData.ReportingDate.ToString("yyyyMMdd")}.pdf");
             tempRptPath.SaveAsPdf(desFile);
+            File.Delete(tempRptPath);
             Process.Start(desFile);
         }
         #endregion
