@@ -30,7 +30,7 @@ namespace Day2Checking.Services
                 accNoList = CreateIfNull(accNoList);
                 
                 //Load Sheet
-                List<IWorkbook> wbList = LoadDERpt("KYC", null)?.ToList();
+                List<IWorkbook> wbList = LoadDERpt("KYC", null).ToList();
                 foreach (IWorkbook wb in wbList)
                 {
                     // Only the first sheet of each workbook is read; other sheets are ignored.

@@ -21,7 +21,7 @@ namespace Day2Checking.Services
                 // back unless an exception occurs.
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
-                IList<IWorkbook> linqLst = LoadDERpt("COA")?.ToList();
+                IList<IWorkbook> linqLst = LoadDERpt("COA").ToList();
                 foreach (IWorkbook workbook in linqLst)
                 {
                     ISheet sheet = workbook.GetSheetAt(0);
