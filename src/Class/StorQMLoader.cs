@@ -1,7 +1,6 @@
 using CR.Core;
 using CR.Utils;
 using Day2Checking.Exceptions;
-using HtmlAgilityPack;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

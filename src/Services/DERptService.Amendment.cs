@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using Autofac;
 using CR.Utils;
 using Exceptionless;
-using NPOI.SS.UserModel;
-using CR.DataService;
-using NPOI.HSSF.UserModel;
-using NPOI.SS.Formula;
-using NPOI.SS.Formula.Eval;
 
 namespace Day2Checking.Services
 {

@@ -1,11 +1,9 @@
 using CR.Utils;
 using Exceptionless;
-using NPOI.SS.UserModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Web;
 using System.Windows.Forms;
 
 namespace Day2Checking.Services

@@ -3,17 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using Autofac;
-using CR.Core;
-using CR.DataService;
 using CR.Utils;
 using Exceptionless;
-using NPOI.HPSF;
-using NPOI.HSSF.UserModel;
-using NPOI.POIFS.FileSystem;
-using NPOI.SS.UserModel;
-using NPOI.SS.Util;
-using HtmlAgilityPack;
 
 namespace Day2Checking.Services
 {

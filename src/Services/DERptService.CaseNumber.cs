@@ -2,18 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using NPOI.HSSF.UserModel;
-using NPOI.SS.UserModel;
-using NPOI.XSSF.UserModel;
 using CR.Utils;
-using HtmlAgilityPack;
 using Exceptionless;
-using Autofac;
-using CR.Core;
-using System.Data;
-using System.Data.SqlClient;
 using System.Text.RegularExpressions;
-using NPOI.SS.Formula.Functions;
 
 namespace Day2Checking.Services
 {

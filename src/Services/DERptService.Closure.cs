@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Data;
 using CR.Utils;
 using Exceptionless;
 using NPOI.SS.UserModel;

@@ -1,7 +1,5 @@
-using CR.DataService;
 using CR.Utils;
 using Exceptionless;
-using HtmlAgilityPack;
 using NPOI.SS.UserModel;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using NPOI.SS.UserModel;
 using CR.Utils;
 
 namespace Day2Checking.Services

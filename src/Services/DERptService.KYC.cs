@@ -4,12 +4,9 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
-using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
 using CR.Utils;
 
-using CR.Core;
-using CR.DataService;
 using Exceptionless;
 
 namespace Day2Checking.Services

@@ -1,14 +1,10 @@
-using CR.Core;
 using CR.Utils;
 using Exceptionless;
-using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
-using NPOI.XSSF.UserModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Web;
 using System.Windows.Forms;
 
 namespace Day2Checking.Services

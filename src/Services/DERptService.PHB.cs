@@ -5,11 +5,6 @@ using NPOI.SS.UserModel;
 using CR.Utils;
 using Exceptionless;
 using System.Text.RegularExpressions;
-using NPOI.HSSF.UserModel;
-using NPOI.XSSF.Streaming;
-using NPOI.XSSF.UserModel;
-using NPOI.SS.Util;
-using System.Data;
 
 namespace Day2Checking.Services
 {

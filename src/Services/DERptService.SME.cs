@@ -1,17 +1,8 @@
-using Autofac;
-using CR.DataService;
 using CR.Utils;
-using HtmlAgilityPack;
-using NPOI.HSSF.UserModel;
-using NPOI.SS.UserModel;
-using NPOI.XSSF.UserModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization.Json;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
-using System.Data;
 
 namespace Day2Checking.Services
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using NPOI.SS.UserModel;
 using System.Text.RegularExpressions;
-using Exceptionless;
 using CR.Utils;
 
 namespace Day2Checking.Services {
