@@ -102,51 +102,41 @@ namespace Day2Checking.Class
         /// </summary>
         public async Task<sqmSession> Login()
         {
-            try
+            if (Status == SqmStatus.Connected) return _session;
+            if (string.IsNullOrEmpty(_username) || string.IsNullOrEmpty(_password))
             {
-                if (Status == SqmStatus.Connected) return _session;
-                if (string.IsNullOrEmpty(_username) || string.IsNullOrEmpty(_password))
-                {
-                    if (!GetLoginInfo())
-                        throw new Exception("Get login identity fail.");
-                }
-                string reqContent = string.Format("_ABT_FROM_PART=RJSStorQMLoginWebView&userIdEntry={0}&passwordEntry={1}", HttpUtility.UrlEncode(_username), HttpUtility.UrlEncode(_password));
-                string rtrStr = "";
-                
-
-                CookieContainer cookie = new CookieContainer();
-                rtrStr = CR.Utils.HttpHelper.PostLogin(reqContent, StorQMLinkLib.PostLogin,true,  ref cookie);
-
-                if (!CheckIfSuccess(rtrStr))
-                    throw new Exception( "Login failed" );
-
-                StatusChangeTrigger(()=>{
-                    _session = new sqmSession(cookie.GetCookies(new Uri("http://sqmplus.hk.example/"))[0].Value, DateTime.Now);
-                });
-
-                _linkLib = new StorQMLinkLib(_session.SessionId);
-                _log.Log(string.Format("SessionID:{0}", _session.SessionId));
-
-                var rptNodes = CR.Utils.HttpHelper.GetNodeFormHtml(rtrStr, "html/body/table[2]/tr/td/font/a");
-                var rptRegx = "(?<=reportAccessor\\=).*$";
-                _reportList = new List<SQReport>();
-                foreach (var n in rptNodes)
-                {
-                    string url = n.GetAttributeValue("href", "");
-                    if (url.ToLower().Contains("viewreport") && Regex.IsMatch(url, rptRegx))
-                    {
-                        var rpt = new SQReport();
-                        rpt.ReportName = HttpUtility.HtmlDecode(n.InnerText).Trim();
-                        rpt.ReportId = Regex.Match(url, rptRegx).Value;
-                        _reportList.Add(rpt);
-                    }
-                }
-                return _session;
+                if (!GetLoginInfo())
+                    throw new Exception("Get login identity fail.");
             }
-            catch (Exception)
+            string reqContent = string.Format("_ABT_FROM_PART=RJSStorQMLoginWebView&userIdEntry={0}&passwordEntry={1}", HttpUtility.UrlEncode(_username), HttpUtility.UrlEncode(_password));
+            CookieContainer cookie = new CookieContainer();
+            string rtrStr = CR.Utils.HttpHelper.PostLogin(reqContent, StorQMLinkLib.PostLogin,true,  ref cookie);
+
+            if (!CheckIfSuccess(rtrStr))
+                throw new Exception( "Login failed" );
+
+            StatusChangeTrigger(()=>{
+                _session = new sqmSession(cookie.GetCookies(new Uri("http://sqmplus.hk.example/"))[0].Value, DateTime.Now);
+            });
+
+            _linkLib = new StorQMLinkLib(_session.SessionId);
+            _log.Log(string.Format("SessionID:{0}", _session.SessionId));
+
+            var rptNodes = CR.Utils.HttpHelper.GetNodeFormHtml(rtrStr, "html/body/table[2]/tr/td/font/a");
+            var rptRegx = "(?<=reportAccessor\\=).*$";
+            _reportList = new List<SQReport>();
+            foreach (var n in rptNodes)
             {
-                throw;
+                string url = n.GetAttributeValue("href", "");
+                if (url.ToLower().Contains("viewreport") && Regex.IsMatch(url, rptRegx))
+                {
+                    var rpt = new SQReport();
+                    rpt.ReportName = HttpUtility.HtmlDecode(n.InnerText).Trim();
+                    rpt.ReportId = Regex.Match(url, rptRegx).Value;
+                    _reportList.Add(rpt);
+                }
             }
+            return _session;
         }
 
         public void LoadLocalSession()

@@ -45,13 +45,11 @@ namespace Day2Checking.Services
 
                             if (changeType != null) //accNo have change
                             {
-                                changeType = changeType.ToString();
                                 // Splits the cell into word-bounded tokens and removes spaces and
                                 // hyphens from each. For example, "12-34 56-78" gives "1234" and
                                 // "5678".
-                                var matchs = ((MatchCollection)Regex.Matches(changeType.ToString(), @"\b\S+\b")).Cast<Match>()
+                                accList = Regex.Matches(changeType, @"\b\S+\b").Cast<Match>()
                                     .Select(x => Regex.Replace(x.Value, @"[\s-]", "")).ToList();
-                                accList = matchs;
                             }
 
                             // Only a row with both the change column and the customer ID column
@@ -89,10 +87,8 @@ namespace Day2Checking.Services
 
                                 if (accNo != null)
                                 {
-                                    accNo = accNo.ToString();
-                                    var matchs = ((MatchCollection)Regex.Matches(accNo.ToString(), @"\b\S+\b")).Cast<Match>()
+                                    accChangeList = Regex.Matches(accNo, @"\b\S+\b").Cast<Match>()
                                         .Select(x => Regex.Replace(x.Value, @"[\s-]", "")).ToList();
-                                    accChangeList = matchs;
                                 }
 
                                 // In this sheet the customer ID is read from column 3, not column
@@ -119,11 +115,8 @@ namespace Day2Checking.Services
                                 List<string> accChangeList = new List<string>();
                                 if (accNo != null)
                                 {
-                                    accNo = accNo.ToString();
-                                    var matchs = ((MatchCollection)Regex.Matches(accNo.ToString(), @"\b\S+\b")).Cast<Match>()
+                                    accChangeList = Regex.Matches(accNo, @"\b\S+\b").Cast<Match>()
                                         .Select(x => Regex.Replace(x.Value, @"[\s-]", "")).ToList();
-
-                                    accChangeList = matchs;
                                 }
 
                                 custIdList.Add(Regex.Replace(accNoCell.GetValue().ToString(), @"[\s-]", ""));
@@ -142,10 +135,6 @@ namespace Day2Checking.Services
                             var row = searchSheet.GetRow(i);
                             if (row == null) continue;
                             var accNo = row.GetCell(4).GetValue();
-                            if (accNo != null)
-                            {
-                                accNo = accNo.ToString();
-                            }
 
                             if (string.IsNullOrWhiteSpace(accNo))
                                 break; //存在為空的，代表後面都是空的無須繼續循環

@@ -33,7 +33,6 @@ namespace Day2Checking.Services
                             if (row != null)
                             {
                                 var cellk = row.GetCell(3) == null ? row.CreateCell(3) : row.GetCell(3);
-                                string ACC_NO = (row.GetCell(8).GetValue() == null ? "NO" : row.GetCell(8).GetValue().ToString());
                                 string MACS = (row.GetCell(16).GetValue() == null ? "" : row.GetCell(16).GetValue().ToString());
                                 if (cellk != null && cellk.GetValue() != null && MACS.ToUpper() == "PROCESS")
                                 {

@@ -20,8 +20,7 @@ namespace Day2Checking.Services
                 // back unless an exception occurs.
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
-                IList<IWorkbook> linqLst = LoadDERpt("COA").ToList();
-                foreach (IWorkbook workbook in linqLst)
+                foreach (IWorkbook workbook in LoadDERpt("COA").ToList())
                 {
                     ISheet sheet = workbook.GetSheetAt(0);
                     if (sheet != null)

@@ -23,10 +23,7 @@ namespace Day2Checking.Services
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
 
-                var decaseNumberRptPaths = "Case\\snumber";
-                var decaseNumberRpts = LoadDERpt(decaseNumberRptPaths, null);
-
-                foreach (var wb in decaseNumberRpts)
+                foreach (var wb in LoadDERpt("Case\\snumber", null))
                 {
                     var sheet = wb.GetSheetAt(0);
                     if (sheet != null)

@@ -22,8 +22,7 @@ namespace Day2Checking.Services
             {
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
-                var ww_list = LoadDERpt("Company");
-                foreach (var ww in ww_list)
+                foreach (var ww in LoadDERpt("Company"))
                 {
                     var sheet = ww.GetSheetAt(0);
                     if (sheet != null)

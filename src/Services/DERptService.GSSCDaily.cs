@@ -20,8 +20,7 @@ namespace Day2Checking.Services
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
 
-                var sheets = this.LoadDERpt(@"GSSC\sDaily", null);
-                foreach (var wBook in sheets)
+                foreach (var wBook in LoadDERpt(@"GSSC\sDaily", null))
                 {
                     // Sheets are named by day of month only, so the sheet name carries no month or
                     // year.

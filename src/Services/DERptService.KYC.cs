@@ -49,7 +49,7 @@ namespace Day2Checking.Services
                             ICell cell_AccNo = (row_temp.GetCell(1) == null) ? row_temp.CreateCell(1) : row_temp.GetCell(1);
 
                             //KYC_STAT == Process
-                            if (((string)(row_temp.GetCell(4).GetValue() == null ? "" : row_temp.GetCell(4).GetValue().ToString())).ToUpper() == "PROCESS")
+                            if ((row_temp.GetCell(4).GetValue() == null ? "" : row_temp.GetCell(4).GetValue().ToString()).ToUpper() == "PROCESS")
                             {
                                 // Column D is the status flag; a null value becomes "" and so
                                 // never matches "Y".

@@ -27,15 +27,9 @@ namespace Day2Checking.Services
                         // includes the last row.
                         for (int index = 1; index <= sh.LastRowNum; index++)
                         {
-                            dynamic value = sh.GetRow(index)?.GetCell(2).GetValue();
-                            if (value != null)
-                            {
-                                value = value.ToString();
-                            }
-                            // By this point value is null or a string, so the dynamic call binds
-                            // to the string overload.
+                            var value = sh.GetRow(index)?.GetCell(2).GetValue();
                             if (!string.IsNullOrWhiteSpace(value))
-                                accNoList.Add(Regex.Replace(value.ToString(), @"[\s-]", ""));
+                                accNoList.Add(Regex.Replace(value, @"[\s-]", ""));
                         }
                     }
 
@@ -77,13 +71,9 @@ namespace Day2Checking.Services
                             // Column index 4 is the fifth column. Whitespace and hyphens are
                             // stripped before the value is stored, so "123-456 7" becomes
                             // "1234567".
-                            dynamic value = sh.GetRow(index)?.GetCell(4).GetValue();
-                            if (value != null)
-                            {
-                                value = value.ToString();
-                            }
+                            var value = sh.GetRow(index)?.GetCell(4).GetValue();
                             if (!string.IsNullOrWhiteSpace(value))
-                                accNoList.Add(Regex.Replace(value.ToString(), @"[\s-]", ""));
+                                accNoList.Add(Regex.Replace(value, @"[\s-]", ""));
                         }
                     }
 

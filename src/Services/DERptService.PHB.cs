@@ -25,8 +25,7 @@ namespace Day2Checking.Services
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
 
-                var phbLst = LoadDERpt("PHB", null);
-                foreach (IWorkbook item in phbLst)
+                foreach (IWorkbook item in LoadDERpt("PHB", null))
                 {
                     // Each workbook has one sheet per day of month, named by the unpadded day
                     // number, e.g. "7" for the 7th.
@@ -53,7 +52,6 @@ namespace Day2Checking.Services
                         // 15 must hold non-blank text.
                         if ((careKind1.ToUpper() == "PROCESS") || !string.IsNullOrWhiteSpace(careKind2) || !string.IsNullOrWhiteSpace(careKind3) || !string.IsNullOrWhiteSpace(careKind4))
                         {
-                            if (iRow.GetCell(7).GetValue() != null) { iRow.GetCell(7).GetValue().ToString(); }
                             if (cell5 != null && cell5.GetValue() != null)
                             {
                                 // Whitespace and dashes are removed, e.g. "A 123-45" becomes

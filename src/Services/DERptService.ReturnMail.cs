@@ -21,9 +21,7 @@ namespace Day2Checking.Services
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
 
-                var wokbook = LoadDERpt("return\\smail", null);
-
-                foreach (IWorkbook item in wokbook)
+                foreach (IWorkbook item in LoadDERpt("return\\smail", null))
                 {
                     // Sheets are named by report date without leading zeros. For example, 7 March
                     // becomes "3.7".

@@ -34,8 +34,6 @@ namespace Day2Checking.Services
                         {
                             var row = sheet.GetRow(j);
                             var equipmentId = row?.GetCell(6).GetValue();
-                            if (equipmentId != null)
-                                equipmentId = equipmentId.ToString();
                             // The first empty row, or row with an empty account number in column G,
                             // ends the scan of that sheet.
                             if (string.IsNullOrWhiteSpace(equipmentId))

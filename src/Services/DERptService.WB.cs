@@ -27,10 +27,6 @@ namespace Day2Checking.Services
             {
               var row = wb.GetRow(i);
               var capName = row?.GetCell(6).GetValue();
-              if (capName != null)
-              {
-                capName = capName.ToString();
-              }
               if (string.IsNullOrWhiteSpace(capName))
               {
                 // The first empty row, or row with a blank column G, ends the whole sheet, even if

@@ -42,10 +42,7 @@ namespace Day2Checking.Services {
 
             // Lazy: each workbook is opened only when the caller enumerates, and repeated
             // enumeration reopens the files.
-            return rpt_file_list.Select(x => {
-                var wb = File.Open(x, FileMode.Open).TransToWorkbook(pwd);
-                return wb;
-            });
+            return rpt_file_list.Select(x => File.Open(x, FileMode.Open).TransToWorkbook(pwd));
         }
         /// <summary>
         /// 读取常规的日结报告中的abnormal。
@@ -56,10 +53,8 @@ namespace Day2Checking.Services {
             custIdList = CreateIfNull(custIdList);
             accNoList = CreateIfNull(accNoList);
 
-            var wb_list = this.LoadDERpt("manual");
-
             //一个循环一份文档
-            foreach (var w in wb_list) {
+            foreach (var w in LoadDERpt("manual")) {
                 var sh = w.GetSheetAt(0);
 
                 //针对每一行开始搜索

@@ -1085,8 +1085,7 @@ namespace Day2Checking.Services
             using (MemoryStream ms = new MemoryStream())
             {
                 template.Write(ms);
-                byte[] buf = ms.ToArray();
-                File.WriteAllBytes(tempRptPath, buf);
+                File.WriteAllBytes(tempRptPath, ms.ToArray());
             }
             // The PDF name holds only the team and reporting date, so a second run on the same day
             // overwrites it.
@@ -1148,7 +1147,7 @@ namespace Day2Checking.Services
                             // the report text and return ICollection<Modification>. A name with no
                             // matching method is skipped, and a method returning another type adds
                             // null, which makes AddRange throw.
-                            analysis.AddRange((method.Invoke(this, new object[] { report }) as ICollection<Modification>));
+                            analysis.AddRange(method.Invoke(this, new object[] { report }) as ICollection<Modification>);
                         }
                     }
                 }
