@@ -99,7 +99,7 @@ namespace Day2Checking.Services
         {
             DEAmendment(ref custIdList, ref accNoList);
             DECOA(ref custIdList, ref accNoList);
-            DECS(rptDate: rptDate, custIdList: ref custIdList, accNoList: ref accNoList);
+            DECS(rptDate, ref custIdList, ref accNoList);
             DERtnMail(rptDate, ref custIdList, ref accNoList);
             DECompany(ref custIdList, ref accNoList);
             DEMOA(rptDate, ref custIdList, ref accNoList);
