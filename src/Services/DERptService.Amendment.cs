@@ -38,24 +38,24 @@ namespace Day2Checking.Services
 
                             // GetCell(3) is called without a null check, unlike the other columns,
                             // which create the cell when it is missing.
-                            var changeType = row.GetCell(3).GetValue();
+                            var accNo = row.GetCell(3).GetValue();
                             var custIdCell = row.GetCell(2) == null ? row.CreateCell(2) : row.GetCell(2);
 
                             var accList = new List<string>();
 
-                            if (changeType != null) //accNo have change
+                            if (accNo != null) //accNo have change
                             {
                                 // Splits the cell into word-bounded tokens and removes spaces and
                                 // hyphens from each. For example, "12-34 56-78" gives "1234" and
                                 // "5678".
-                                accList = Regex.Matches(changeType, @"\b\S+\b").Cast<Match>()
+                                accList = Regex.Matches(accNo, @"\b\S+\b").Cast<Match>()
                                     .Select(x => Regex.Replace(x.Value, @"[\s-]", "")).ToList();
                             }
 
                             // Only a row with both the change column and the customer ID column
                             // blank ends the scan. A row with just one of them blank is still
                             // processed.
-                            if (string.IsNullOrWhiteSpace(changeType) && string.IsNullOrEmpty(custIdCell.ToString()))
+                            if (string.IsNullOrWhiteSpace(accNo) && string.IsNullOrEmpty(custIdCell.ToString()))
                                 break; //存在為空的，代表後面都是空的無須繼續循環
 
                             var amendment = row.GetCell(15) == null ? row.CreateCell(15) : row.GetCell(15);
@@ -76,7 +76,7 @@ namespace Day2Checking.Services
                         {
                             var row = mailSheet.GetRow(i);
                             if (row == null) continue;
-                            var accNoChangeCell = row.GetCell(3) == null ? row.CreateCell(3) : row.GetCell(3);
+                            var custIdCell = row.GetCell(3) == null ? row.CreateCell(3) : row.GetCell(3);
                             // GetCell(4) is not null-checked here either.
                             var accNo = row.GetCell(4).GetValue(); //此範圍為NA或None會為空
                             var amendment = row.GetCell(16) == null ? row.CreateCell(16) : row.GetCell(16);
@@ -93,7 +93,7 @@ namespace Day2Checking.Services
 
                                 // In this sheet the customer ID is read from column 3, not column
                                 // 2.
-                                custIdList.Add(Regex.Replace(accNoChangeCell.GetValue().ToString(), @"[\s-]", ""));
+                                custIdList.Add(Regex.Replace(custIdCell.GetValue().ToString(), @"[\s-]", ""));
                                 accNoList.AddRange(accChangeList);
                             }
                         }
@@ -107,7 +107,7 @@ namespace Day2Checking.Services
                             var row = pendingSheet.GetRow(i);
                             if (row == null) continue;
                             var accNo = row.GetCell(4).GetValue(); //此範圍為NA或None會為空
-                            var accNoCell = row.GetCell(2) == null ? row.CreateCell(2) : row.GetCell(2);
+                            var custIdCell = row.GetCell(2) == null ? row.CreateCell(2) : row.GetCell(2);
                             var amendment = row.GetCell(15) == null ? row.CreateCell(15) : row.GetCell(15);
 
                             if (amendment.GetValue() != null && amendment.GetValue().ToString().Equals("yes", StringComparison.CurrentCultureIgnoreCase))
@@ -119,7 +119,7 @@ namespace Day2Checking.Services
                                         .Select(x => Regex.Replace(x.Value, @"[\s-]", "")).ToList();
                                 }
 
-                                custIdList.Add(Regex.Replace(accNoCell.GetValue().ToString(), @"[\s-]", ""));
+                                custIdList.Add(Regex.Replace(custIdCell.GetValue().ToString(), @"[\s-]", ""));
                                 accNoList.AddRange(accChangeList);
                             }
                         }

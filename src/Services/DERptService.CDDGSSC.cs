@@ -32,13 +32,13 @@ namespace Day2Checking.Services
                             var row = sheet.GetRow(i);
                             if (row != null)
                             {
-                                var cellk = row.GetCell(3) == null ? row.CreateCell(3) : row.GetCell(3);
-                                string MACS = (row.GetCell(16).GetValue() == null ? "" : row.GetCell(16).GetValue().ToString());
-                                if (cellk != null && cellk.GetValue() != null && MACS.ToUpper() == "PROCESS")
+                                var custIdCell = row.GetCell(3) == null ? row.CreateCell(3) : row.GetCell(3);
+                                string status = (row.GetCell(16).GetValue() == null ? "" : row.GetCell(16).GetValue().ToString());
+                                if (custIdCell != null && custIdCell.GetValue() != null && status.ToUpper() == "PROCESS")
                                 {
                                     // Removes all whitespace and hyphens, so " 12 3-45 " becomes
                                     // "12345".
-                                    custIdList.Add(Regex.Replace(cellk.GetValue().ToString().Trim(), "[\\s-]", ""));
+                                    custIdList.Add(Regex.Replace(custIdCell.GetValue().ToString().Trim(), "[\\s-]", ""));
                                 }
                             }
                         }

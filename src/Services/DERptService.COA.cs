@@ -25,7 +25,7 @@ namespace Day2Checking.Services
                     ISheet sheet = workbook.GetSheetAt(0);
                     if (sheet != null)
                     {
-                        String strTempBank = "";
+                        String lastCompanyFlag = "";
                         // Row 0 is skipped as the header row.
                         for (int i = 1; i <= sheet.LastRowNum; i++)
                         {
@@ -39,11 +39,11 @@ namespace Day2Checking.Services
                                 ICell companyCell = row.GetCell(10) == null ? row.CreateCell(10) : row.GetCell(10);
                                 if (String.IsNullOrEmpty(companyCell.GetValue()))
                                 {
-                                    companyCell.SetCellValue(strTempBank);
+                                    companyCell.SetCellValue(lastCompanyFlag);
                                 }
                                 else
                                 {
-                                    strTempBank = companyCell.GetValue().ToString();
+                                    lastCompanyFlag = companyCell.GetValue().ToString();
                                 }
 
                                 //If Company is not Y, don't check

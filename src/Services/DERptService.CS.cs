@@ -20,10 +20,10 @@ namespace Day2Checking.Services
             {
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
-                foreach (var wg in LoadDERpt("CS", null))
+                foreach (var workbook in LoadDERpt("CS", null))
                 {
                     // Sheet names are month.day without zero padding, e.g. March 5 gives "3.5".
-                    var sheet = wg.GetSheet(rptDate.ToString("M.d"));
+                    var sheet = workbook.GetSheet(rptDate.ToString("M.d"));
                     if (sheet != null)
                     {
                         // Starts at row 1 so the header row is skipped.

@@ -22,9 +22,9 @@ namespace Day2Checking.Services
             {
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
-                foreach (var ww in LoadDERpt("Company"))
+                foreach (var workbook in LoadDERpt("Company"))
                 {
-                    var sheet = ww.GetSheetAt(0);
+                    var sheet = workbook.GetSheetAt(0);
                     if (sheet != null)
                     {
                         // Data starts at the third row, index 2.

@@ -18,11 +18,11 @@ namespace Day2Checking.Services
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
 
-                foreach (var wo in LoadDERpt("FATCA", null))
+                foreach (var workbook in LoadDERpt("FATCA", null))
                 {
                     // The sheet is chosen by the two-digit day of the report date, e.g. the 5th
                     // reads sheet "05"; workbooks without it are skipped.
-                    var sheet = wo.GetSheet(rptDate.ToString("dd"));
+                    var sheet = workbook.GetSheet(rptDate.ToString("dd"));
                     if (sheet != null)
                     {
                         // Row 0 is skipped as the header.
@@ -34,15 +34,15 @@ namespace Day2Checking.Services
                                 continue;
                             }
 
-                            var houseNumber = row.GetCell(3) == null ? row.CreateCell(3) : row.GetCell(3);
+                            var custIdCell = row.GetCell(3) == null ? row.CreateCell(3) : row.GetCell(3);
 
                             // Status is compared case-insensitively after ToUpper, so "process"
                             // and "Process" also qualify; a missing value counts as empty.
                             string status = row.GetCell(6).GetValue() != null ? row.GetCell(6).GetValue().ToString() : "";
 
-                            if (houseNumber != null && houseNumber.GetValue() != null && status.ToUpper() == "PROCESS")
+                            if (custIdCell != null && custIdCell.GetValue() != null && status.ToUpper() == "PROCESS")
                             {
-                                custIdList.Add(System.Text.RegularExpressions.Regex.Replace(houseNumber.GetValue().ToString().Trim(), @"[\s-]", ""));
+                                custIdList.Add(System.Text.RegularExpressions.Regex.Replace(custIdCell.GetValue().ToString().Trim(), @"[\s-]", ""));
                             }
                         }
                     }

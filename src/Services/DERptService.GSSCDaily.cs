@@ -20,35 +20,35 @@ namespace Day2Checking.Services
                 custIdList = CreateIfNull(custIdList);
                 accNoList = CreateIfNull(accNoList);
 
-                foreach (var wBook in LoadDERpt(@"GSSC\sDaily", null))
+                foreach (var workbook in LoadDERpt(@"GSSC\sDaily", null))
                 {
                     // Sheets are named by day of month only, so the sheet name carries no month or
                     // year.
-                    var wSheet = wBook.GetSheet(rptDate.Day.ToString());
-                    if (wSheet == null) continue;
+                    var sheet = workbook.GetSheet(rptDate.Day.ToString());
+                    if (sheet == null) continue;
 
                     // Starts at row 1 to skip the header row.
-                    for (int row = 1; row <= wSheet.LastRowNum; row++)
+                    for (int i = 1; i <= sheet.LastRowNum; i++)
                     {
-                        var xRow = wSheet.GetRow(row);
-                        if (xRow == null) continue;
+                        var row = sheet.GetRow(i);
+                        if (row == null) continue;
 
-                        var zCol = xRow.GetCell(3) == null ? xRow.CreateCell(3) : xRow.GetCell(3);
-                        if (xRow.GetCell(36).GetValue() != null && xRow.GetCell(36).GetValue().ToString().ToUpper() == "PROCESS")
+                        var custIdCell = row.GetCell(3) == null ? row.CreateCell(3) : row.GetCell(3);
+                        if (row.GetCell(36).GetValue() != null && row.GetCell(36).GetValue().ToString().ToUpper() == "PROCESS")
                         {
-                            if (zCol != null && zCol.GetValue() != null)
+                            if (custIdCell != null && custIdCell.GetValue() != null)
                             {
-                                custIdList.Add(Regex.Replace(zCol.GetValue().ToString().Trim(), @"[\s-]", ""));
+                                custIdList.Add(Regex.Replace(custIdCell.GetValue().ToString().Trim(), @"[\s-]", ""));
                             }
 
-                            var fCol = xRow.GetCell(4) == null ? xRow.CreateCell(4) : xRow.GetCell(4);
-                            if (fCol != null && fCol.GetValue() != null)
+                            var accNoCell = row.GetCell(4) == null ? row.CreateCell(4) : row.GetCell(4);
+                            if (accNoCell != null && accNoCell.GetValue() != null)
                             {
                                 // Strips whitespace other than newlines, plus dashes, so a cell
                                 // holding several account numbers on separate lines splits into
                                 // one entry per line.
-                                var acs = Regex.Replace(fCol.GetValue().ToString().Trim(), @"[^\n\S]|-", "");
-                                accNoList.AddRange(acs.Split('\n'));
+                                var accNos = Regex.Replace(accNoCell.GetValue().ToString().Trim(), @"[^\n\S]|-", "");
+                                accNoList.AddRange(accNos.Split('\n'));
                             }
                         }
 

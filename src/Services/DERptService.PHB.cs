@@ -29,34 +29,34 @@ namespace Day2Checking.Services
                 {
                     // Each workbook has one sheet per day of month, named by the unpadded day
                     // number, e.g. "7" for the 7th.
-                    ISheet dSheet = item.GetSheet(rptDate.Day.ToString());
-                    if (dSheet == null) { continue; }
+                    ISheet sheet = item.GetSheet(rptDate.Day.ToString());
+                    if (sheet == null) { continue; }
 
                     // Row 0 is the header row. The first missing row ends the scan of this sheet,
                     // so rows after a gap are skipped.
-                    for (int row = 1; row <= dSheet.LastRowNum; row++)
+                    for (int i = 1; i <= sheet.LastRowNum; i++)
                     {
-                        var iRow = dSheet.GetRow(row);
-                        if (iRow == null) { break; }
+                        var row = sheet.GetRow(i);
+                        if (row == null) { break; }
 
                         // Column 5 holds the customer ID; a missing cell is created in the
                         // workbook rather than treated as null.
-                        var cell5 = (iRow.GetCell(5) == null) ? iRow.CreateCell(5) : iRow.GetCell(5);
+                        var custIdCell = (row.GetCell(5) == null) ? row.CreateCell(5) : row.GetCell(5);
 
-                        string careKind1 = (iRow.GetCell(8).GetValue()!=null) ? iRow.GetCell(8).GetValue().ToString():"";
-                        string careKind2= (iRow.GetCell(12).GetValue() != null) ? iRow.GetCell(12).GetValue().ToString() : "";
-                        string careKind3 = (iRow.GetCell(13).GetValue() != null) ? iRow.GetCell(13).GetValue().ToString() : "";
-                        string careKind4 = (iRow.GetCell(15).GetValue() != null) ? iRow.GetCell(15).GetValue().ToString() : "";
+                        string careKind1 = (row.GetCell(8).GetValue()!=null) ? row.GetCell(8).GetValue().ToString():"";
+                        string careKind2= (row.GetCell(12).GetValue() != null) ? row.GetCell(12).GetValue().ToString() : "";
+                        string careKind3 = (row.GetCell(13).GetValue() != null) ? row.GetCell(13).GetValue().ToString() : "";
+                        string careKind4 = (row.GetCell(15).GetValue() != null) ? row.GetCell(15).GetValue().ToString() : "";
 
                         // Column 8 must read "PROCESS" in any case, or any of columns 12, 13 and
                         // 15 must hold non-blank text.
                         if ((careKind1.ToUpper() == "PROCESS") || !string.IsNullOrWhiteSpace(careKind2) || !string.IsNullOrWhiteSpace(careKind3) || !string.IsNullOrWhiteSpace(careKind4))
                         {
-                            if (cell5 != null && cell5.GetValue() != null)
+                            if (custIdCell != null && custIdCell.GetValue() != null)
                             {
                                 // Whitespace and dashes are removed, e.g. "A 123-45" becomes
                                 // "A12345".
-                                custIdList.Add(Regex.Replace(cell5.GetValue().ToString().Trim(), @"[\s-]", ""));
+                                custIdList.Add(Regex.Replace(custIdCell.GetValue().ToString().Trim(), @"[\s-]", ""));
                             }
                         }
                     }

@@ -38,18 +38,18 @@ namespace Day2Checking.Services
                             {
                                 // A missing cell is created, so an absent column is never null
                                 // here.
-                                ICell cell = row.GetCell(7) == null ? row.CreateCell(7) : row.GetCell(7);
-                                if (cell != null && cell.GetValue() != null)
-                                    custIdList.Add(Regex.Replace(cell.GetValue().ToString().Trim(), @"[\s-]", ""));
+                                ICell custIdCell = row.GetCell(7) == null ? row.CreateCell(7) : row.GetCell(7);
+                                if (custIdCell != null && custIdCell.GetValue() != null)
+                                    custIdList.Add(Regex.Replace(custIdCell.GetValue().ToString().Trim(), @"[\s-]", ""));
 
-                                ICell cell2 = row.GetCell(8) == null ? row.CreateCell(8) : row.GetCell(8);
-                                if (cell2 != null && cell2.GetValue() != null)
+                                ICell accNoCell = row.GetCell(8) == null ? row.CreateCell(8) : row.GetCell(8);
+                                if (accNoCell != null && accNoCell.GetValue() != null)
                                 {
                                     // Strips dashes and all whitespace except newlines, so a cell
                                     // can list several account numbers one per line. For example,
                                     // "12-34 \n56 78" gives "1234" and "5678". A trailing newline
                                     // adds an empty entry.
-                                    var accNoListStr = Regex.Replace(cell2.GetValue().ToString().Trim(), @"[^\n\S]|-", "");
+                                    var accNoListStr = Regex.Replace(accNoCell.GetValue().ToString().Trim(), @"[^\n\S]|-", "");
                                     accNoList.AddRange(accNoListStr.Split('\n'));
                                 }
                             }

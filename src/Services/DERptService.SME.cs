@@ -22,8 +22,8 @@ namespace Day2Checking.Services
 
                 var workbooks = LoadDERpt("SME");
                 // Carries the last matching status down the rows, so a row with an empty status
-                // column inherits the label of the matching row above it.
-                var donelabel = "";
+                // column inherits the status of the matching row above it.
+                var lastStatus = "";
                 foreach (var workbook in workbooks)
                 {
                     var sheet = workbook.GetSheetAt(0);
@@ -33,35 +33,35 @@ namespace Day2Checking.Services
                         for (int j = 1; j <= sheet.LastRowNum; j++)
                         {
                             var row = sheet.GetRow(j);
-                            var equipmentId = row?.GetCell(6).GetValue();
+                            var accNo = row?.GetCell(6).GetValue();
                             // The first empty row, or row with an empty account number in column G,
                             // ends the scan of that sheet.
-                            if (string.IsNullOrWhiteSpace(equipmentId))
+                            if (string.IsNullOrWhiteSpace(accNo))
                                 break;
-                            var label = row.GetCell(4) == null ? row.CreateCell(4) : row.GetCell(4);
+                            var custIdCell = row.GetCell(4) == null ? row.CreateCell(4) : row.GetCell(4);
                             var psLabel = row.GetCell(41) == null ? row.CreateCell(41) : row.GetCell(41);
-                            string labelNo = row.GetCell(8).GetValue() == null ? string.Empty : row.GetCell(8).GetValue().ToString();
-                            string labelNoSAMO = row.GetCell(33).GetValue() == null ? string.Empty : row.GetCell(33).GetValue().ToString();
-                            if (string.IsNullOrEmpty(labelNo))
+                            string status = row.GetCell(8).GetValue() == null ? string.Empty : row.GetCell(8).GetValue().ToString();
+                            string samoFlag = row.GetCell(33).GetValue() == null ? string.Empty : row.GetCell(33).GetValue().ToString();
+                            if (string.IsNullOrEmpty(status))
                             {
-                                labelNo = donelabel;
+                                status = lastStatus;
                             }
-                            if (labelNo.ToUpper() == "PROCESS" || labelNoSAMO.ToUpper() == "Y")
+                            if (status.ToUpper() == "PROCESS" || samoFlag.ToUpper() == "Y")
                             {
-                                donelabel = labelNo;
-                                if (label.GetValue() == null || string.IsNullOrWhiteSpace(label.GetValue().ToString()))
+                                lastStatus = status;
+                                if (custIdCell.GetValue() == null || string.IsNullOrWhiteSpace(custIdCell.GetValue().ToString()))
                                 {
-                                    // A blank label cell in column E gets a formula pointing at
+                                    // A blank customer ID cell in column E gets a formula pointing at
                                     // the same column one row up. Formula row numbers are 1-based,
                                     // so E{j} is the row above row index j.
-                                    label.SetCellFormula(string.Format("E{0}", j));
+                                    custIdCell.SetCellFormula(string.Format("E{0}", j));
                                     if (psLabel.GetValue() == null || string.IsNullOrWhiteSpace(psLabel.GetValue().ToString()))
                                         psLabel.SetCellFormula(string.Format("AP{0}", j));
                                 }
                                 // Spaces and dashes are stripped, so "12 34-5" becomes "12345"
                                 // before de-duplication.
-                                custIdList.Add(System.Text.RegularExpressions.Regex.Replace(label.GetValue().ToString(), "[\\s-]", ""));
-                                accNoList.Add(System.Text.RegularExpressions.Regex.Replace(equipmentId, "[\\s-]", ""));
+                                custIdList.Add(System.Text.RegularExpressions.Regex.Replace(custIdCell.GetValue().ToString(), "[\\s-]", ""));
+                                accNoList.Add(System.Text.RegularExpressions.Regex.Replace(accNo, "[\\s-]", ""));
                             }
                         }
                     }

@@ -17,17 +17,17 @@ namespace Day2Checking.Services
       {
         custIdList = CreateIfNull(custIdList);
         accNoList = CreateIfNull(accNoList);
-        foreach (var xl in LoadDERpt("WB GSSC"))
+        foreach (var workbook in LoadDERpt("WB GSSC"))
         {
-          var wb = xl.GetSheetAt(0);
-          if (wb != null)
+          var sheet = workbook.GetSheetAt(0);
+          if (sheet != null)
           {
             // Row 0 is the header, so reading starts at 1.
-            for (int i = 1; i <= wb.LastRowNum; i++)
+            for (int i = 1; i <= sheet.LastRowNum; i++)
             {
-              var row = wb.GetRow(i);
-              var capName = row?.GetCell(6).GetValue();
-              if (string.IsNullOrWhiteSpace(capName))
+              var row = sheet.GetRow(i);
+              var accNo = row?.GetCell(6).GetValue();
+              if (string.IsNullOrWhiteSpace(accNo))
               {
                 // The first empty row, or row with a blank column G, ends the whole sheet, even if
                 // later rows have data.
@@ -60,7 +60,7 @@ namespace Day2Checking.Services
                   // Spaces and dashes are removed so the same identifier in different formats
                   // collapses in Distinct.
                   custIdList.Add(Regex.Replace(idCol.GetValue().ToString(), "[\\s-]", ""));
-                  accNoList.Add(capName);
+                  accNoList.Add(accNo);
                 }
               }
             }

@@ -63,10 +63,10 @@ namespace Day2Checking.Services {
                     if (r == null) continue;
                     // All spaces are removed, so "AB 12" and "AB12" count as one ID after
                     // Distinct. An absent cell reads as a blank one.
-                    var cid = (r.GetCell(0).GetValue() ?? "").ToString().Trim().Replace(" ", "");
-                    var anb = (r.GetCell(1).GetValue() ?? "").ToString().Trim().Replace(" ", "");
-                    custIdList.Add(cid);
-                    accNoList.Add(anb);
+                    var custId = (r.GetCell(0).GetValue() ?? "").ToString().Trim().Replace(" ", "");
+                    var accNo = (r.GetCell(1).GetValue() ?? "").ToString().Trim().Replace(" ", "");
+                    custIdList.Add(custId);
+                    accNoList.Add(accNo);
                 }
             }
             // Duplicates are removed across all files and any entries passed in; first occurrence
